@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace welvitec.Setup
+{
+    public partial class App : Application
+    {
+    }
+}
