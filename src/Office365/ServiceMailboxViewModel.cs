@@ -150,6 +150,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
 
                 // This also selects a credential; see BuildCredentials.
                 _credentials = BuildCredentials();
+                RaisePropertyChanged(() => Credentials);
             }
             catch (Exception exc)
             {
