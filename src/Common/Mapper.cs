@@ -37,9 +37,9 @@ namespace welvitec.Setup.Common
         public static MapperItem Get(Type viewModel, ExchangeEnvironmentType environmentType)
         {
             var office365 = environmentType == ExchangeEnvironmentType.Office365;
-            if (viewModel == typeof(ServiceMailboxViewModel) && office365)
+            if (office365 && viewModel == typeof(ServiceMailboxViewModel))
                 return new MapperItem(ServiceMailboxPage, PointOfContactPage);
-            if (viewModel == typeof(PointOfContactViewModel) && office365)
+            if (office365 && viewModel == typeof(PointOfContactViewModel))
                 return new MapperItem(ServiceMailboxPage, null);
             return new MapperItem(null, null);
         }
