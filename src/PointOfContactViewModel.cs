@@ -316,6 +316,7 @@ namespace welvitec.Setup.ViewModel.Initialization
                     {
                         if (RequestLicensePack)
                         {
+                            IsBusy = true;
                             BusyMessage = RequestTrialLicensePackMessage;
 
                             // The trial request runs only after a successful save. Its result does
@@ -332,6 +333,8 @@ namespace welvitec.Setup.ViewModel.Initialization
                                 Company = null;
                                 Phone = null;
                                 AutorizationCode = null;
+                                IsBusy = false;
+                                BusyMessage = string.Empty;
 
                                 Messenger.Default.Send(nextUri);
                             });
