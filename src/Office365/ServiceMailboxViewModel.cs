@@ -449,6 +449,10 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
                             // wrong credentials.
                             foreach (var item in EwsVersions.Where(w => w.Tag <= CurrentEwsConfig.Version).OrderByDescending(o => o.Tag))
                             {
+                                // This assigns the field directly and skips the setter. The UI
+                                // learns of the change only through the RaisePropertyChanged call
+                                // in the completion callback.
+                                _selectedExchangeVersion = item;
                                 Tracer.TraceMessage("Trying to connect to Ews with version: {0}", CurrentEwsConfig.Version);
                                 bool wrongCredentials;
                                 isSuccess = ExchangeWebServiceCreator.Instance.ConnectionExchangeServiseTest(CurrentEwsConfig, out wrongCredentials);
@@ -456,10 +460,6 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
                                     break;
 
                                 Tracer.TraceMessage("Can not be connected to Ews with version: {0}", CurrentEwsConfig.Version);
-                                // This assigns the field directly and skips the setter. The UI
-                                // learns of the change only through the RaisePropertyChanged call
-                                // in the completion callback.
-                                _selectedExchangeVersion = item;
                             }
                         }
 
