@@ -33,10 +33,10 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
     internal sealed class ServiceMailboxViewModel : WizzardPageViewModelBase
     {
         /// <summary>
-        /// This is read once at construction. Later changes to Office356ExchangeUrl through
-        /// SaveSettings do not update this field.
+        /// Read from the configuration on each use, so a URL saved through SaveSettings is the one
+        /// used afterwards.
         /// </summary>
-        private readonly string Office360Url = Configuration_.Office356ExchangeUrl;
+        private string Office360Url { get { return Configuration_.Office356ExchangeUrl; } }
         private const string ValidateText = "Validate";
         private const string CancelText = "Cancel";
 
