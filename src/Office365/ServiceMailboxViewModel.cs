@@ -19,6 +19,7 @@ using welvitec.Common;
 using welvitec.Common.Diagnostics;
 using welvitec.Common.Utils;
 using welvitec.ECOPlatform.Service.Core;
+using welvitec.ECOPlatform.Core.Configuration;
 using welvitec.ECOPlatform.Service.Core.GlobalConfiguration;
 using welvitec.Setup.Model.UploadDiagnosticsData;
 using welvitec.Setup.Model.Initialization;
@@ -111,7 +112,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
 
             // This is fixed for the lifetime of the page. See IsGraphOnly for the value read live
             // from the configuration.
-            _isGraphOnly = Configuration_.CurrentExchangeProviderType == 4;
+            _isGraphOnly = Configuration_.CurrentExchangeProviderType == ExchangeProviderType.GraphApi;
             CreateCommands();
         }
 
@@ -226,10 +227,10 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
             Tracer.TraceMessage("Saving started: Office 365 exchange config.", EntryType.Information);
             try
             {
-                // Provider types 3 and 4 are kept as they are. Any other value is replaced with 4
-                // on a cloud installation and with 3 otherwise.
-                if (Configuration_.CurrentExchangeProviderType != 3 && Configuration_.CurrentExchangeProviderType != 4)
-                    Configuration_.CurrentExchangeProviderType = Configuration_.IsCloudInstallation() ? 4 : 3; 
+                // Provider types 3 and GraphApi are kept as they are. Any other value is replaced
+                // with GraphApi on a cloud installation and with 3 otherwise.
+                if (Configuration_.CurrentExchangeProviderType != 3 && Configuration_.CurrentExchangeProviderType != ExchangeProviderType.GraphApi)
+                    Configuration_.CurrentExchangeProviderType = Configuration_.IsCloudInstallation() ? ExchangeProviderType.GraphApi : 3; 
                 Configuration_.CurrentGalAccessType = _galAccessType;
 
                 Configuration_.EWSLogin = Login;
@@ -324,7 +325,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
                 this.ThreadWorker<bool>(() =>
                 {
                     // Set EWSEmail for ServiceMailboxInitializer.
-                    if (Configuration_.CurrentExchangeProviderType == 4)
+                    if (Configuration_.CurrentExchangeProviderType == ExchangeProviderType.GraphApi)
                     {
                         Configuration_.EWSEmail = Login;
                     }
@@ -337,9 +338,9 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
                         }
                     }
 
-                    // The initializer receives the Graph config under type 4 and the EWS config
+                    // The initializer receives the Graph config under GraphApi and the EWS config
                     // otherwise. The type was already settled by Save().
-                    var providerConfig = Configuration_.CurrentExchangeProviderType == 4 ? (ExchangeProviderConfig)CurrentGraphApiConfig : CurrentEwsConfig;
+                    var providerConfig = Configuration_.CurrentExchangeProviderType == ExchangeProviderType.GraphApi ? (ExchangeProviderConfig)CurrentGraphApiConfig : CurrentEwsConfig;
                     var init = new ServiceMailboxInitializer(providerConfig);
 
                     BusyMessage = "Initialization of service mailbox configuration...";
@@ -592,7 +593,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
             // This reads the configuration each time it is called. _isGraphOnly, by contrast, is
             // fixed when the page is constructed, and the validation, sign-in and scope logic use
             // _isGraphOnly.
-            get { return Configuration_.CurrentExchangeProviderType == 4; }
+            get { return Configuration_.CurrentExchangeProviderType == ExchangeProviderType.GraphApi; }
         }
 
         public bool CanExcludeEwsFallback
