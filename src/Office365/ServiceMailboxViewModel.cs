@@ -37,7 +37,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
         /// Read from the configuration on each use, so a URL saved through SaveSettings is the one
         /// used afterwards.
         /// </summary>
-        private string Office360Url { get { return Configuration_.Office356ExchangeUrl; } }
+        private string Office365Url { get { return Configuration_.Office356ExchangeUrl; } }
         private const string ValidateText = "Validate";
         private const string CancelText = "Cancel";
 
@@ -127,14 +127,14 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
 
                 // The access type always starts as UseDefaultAccess. The stored
                 // EWSMailboxAccessType is not read here.
-                var fileRights = EWSProviderConfig.MailboxAccessType.UseDefaultAccess;
-                SelectedExchangeType = _providerTypes.FirstOrDefault(s => s.Tag == fileRights);
+                var accessType = EWSProviderConfig.MailboxAccessType.UseDefaultAccess;
+                SelectedExchangeType = _providerTypes.FirstOrDefault(s => s.Tag == accessType);
                 var version = (ExchangeVersion)Configuration_.EWSExchangeVersion;
                 SelectedExchangeVersion = _ewsVersions.FirstOrDefault(s => s.Tag == version);
                 IsAutodiscover = Configuration_.EWSIsAutodiscover;
                 var directUrl = Configuration_.EWSDirectURL;
                 // An empty stored direct URL falls back to the configured Office 365 EWS URL.
-                DirectUrl = string.IsNullOrEmpty(directUrl) ? Office360Url : directUrl;
+                DirectUrl = string.IsNullOrEmpty(directUrl) ? Office365Url : directUrl;
                 // Directory access starts enabled only when the directory is read through Graph
                 // (type 3).
                 RequestAccessAD = Configuration_.CurrentGalAccessType == 3;
@@ -243,7 +243,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
                 Configuration_.EWSMailboxAccessType = (int)EWSProviderConfig.MailboxAccessType.Impersonate;
                 Configuration_.EWSExchangeVersion = (int)ExchangeVersion.Exchange2016;
                 Configuration_.EWSIsAutodiscover = false;
-                Configuration_.EWSDirectURL = Office360Url;
+                Configuration_.EWSDirectURL = Office365Url;
                 // With a stored credential, only its id and tenant are serialized, and the secret
                 // stays in the credential store. Otherwise the raw refresh token from the browser
                 // sign-in is stored.
@@ -506,7 +506,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
             Outlook365UrlCommand = new RelayCommand(() =>
             {
                 IsAutodiscover = false;
-                DirectUrl = Office360Url;
+                DirectUrl = Office365Url;
             });
 
             AuthorizeCommand = new RelayCommand(() =>
@@ -1032,12 +1032,12 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
                         Configuration_.AzureUrlsConfig);
                 // Like the EWS config, a stored credential forces Impersonate, and with no type
                 // selected Impersonate is also the default.
-                var fileRights = _selectedCredential?.Tag == null ? (SelectedExchangeType?.Tag ?? EWSProviderConfig.MailboxAccessType.Impersonate) : EWSProviderConfig.MailboxAccessType.Impersonate;
+                var accessType = _selectedCredential?.Tag == null ? (SelectedExchangeType?.Tag ?? EWSProviderConfig.MailboxAccessType.Impersonate) : EWSProviderConfig.MailboxAccessType.Impersonate;
                 return new ExchangeGraphApiProviderConfig(ExchangeStoreType.Ews,
                     Login, Login, null, DateTime.Now,
                     Configuration_.GraphApiUrl, Configuration_.Office356ExchangeUrl,
                     auth,
-                    fileRights);
+                    accessType);
             }
         }
 
@@ -1086,12 +1086,12 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
             // Placeholders map as follows: {5} authorize URL, {4} client id, {0} redirect, {1}
             // login, {3} scopes joined by an encoded space, and {2} an empty state. prompt=login
             // asks for credentials on every sign-in.
-            var str = string.Format("{5}?response_type=code&client_id={4}&redirect_uri={0}&login_hint={1}&scope={3}&state={2}&prompt=login",
+            var url = string.Format("{5}?response_type=code&client_id={4}&redirect_uri={0}&login_hint={1}&scope={3}&state={2}&prompt=login",
                 redirectUrl, Login, state, string.Join("%20", items), clientId, authorizeUrl);
 
-            Tracer.TraceMessage("BuildAuthUrl: {0}", str);
+            Tracer.TraceMessage("BuildAuthUrl: {0}", url);
 
-            var builder = new UriBuilder(str);
+            var builder = new UriBuilder(url);
             return builder.Uri;
         }
 
@@ -1144,11 +1144,11 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
             {
                 // The Graph resources are requested only when the EWS scope was left out of the
                 // sign-in; otherwise the Office 365 resources are requested.
-                var garrantedScopes = _isGraphOnly && _excludeEwsFallback
+                var grantedScopes = _isGraphOnly && _excludeEwsFallback
                     ? TokenResources.Graph
                     : TokenResources.Office365;
                 var oauthToken = new AzureAuthService(Configuration_.AzureUrlsConfig)
-                    .Authenticate(code, garrantedScopes, BuildRedirectUrl(), _isGraphOnly && _excludeEwsFallback);
+                    .Authenticate(code, grantedScopes, BuildRedirectUrl(), _isGraphOnly && _excludeEwsFallback);
 
                 Tracer.TraceMessage("Token has been received", EntryType.Information);
                 // The password is cleared so that the refresh token becomes the credential, and
