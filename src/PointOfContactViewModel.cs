@@ -504,10 +504,8 @@ namespace welvitec.Setup.ViewModel.Initialization
         {
             try
             {
-                var result = new RequestTrialEmailSender().SendRequestTrialPackMail(Config, PrimaryEmail, FirstName,LastName,Company, Phone, AutorizationCode,
+                return new RequestTrialEmailSender().SendRequestTrialPackMail(Config, PrimaryEmail, FirstName,LastName,Company, Phone, AutorizationCode,
                                                   ECOPlatform.Build.SetupVersion);
-
-                return result;
             }
             catch (Exception ex)
             {

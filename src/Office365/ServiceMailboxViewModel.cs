@@ -127,8 +127,7 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
 
                 // The access type always starts as UseDefaultAccess. The stored
                 // EWSMailboxAccessType is not read here.
-                var accessType = EWSProviderConfig.MailboxAccessType.UseDefaultAccess;
-                SelectedExchangeType = _providerTypes.FirstOrDefault(s => s.Tag == accessType);
+                SelectedExchangeType = _providerTypes.FirstOrDefault(s => s.Tag == EWSProviderConfig.MailboxAccessType.UseDefaultAccess);
                 var version = (ExchangeVersion)Configuration_.EWSExchangeVersion;
                 SelectedExchangeVersion = _ewsVersions.FirstOrDefault(s => s.Tag == version);
                 IsAutodiscover = Configuration_.EWSIsAutodiscover;
@@ -286,10 +285,8 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
         {
             // Validate is enabled when any one of three things is present: both a login and a
             // password, a refresh token, or a selected stored credential.
-            _canExecuteValidateCommand = (string.IsNullOrEmpty(Login) || string.IsNullOrEmpty(Password))
-                && string.IsNullOrWhiteSpace(RefreshToken) && _selectedCredential?.Tag == null
-                ? false
-                : true;
+            _canExecuteValidateCommand = (!string.IsNullOrEmpty(Login) && !string.IsNullOrEmpty(Password))
+                || !string.IsNullOrWhiteSpace(RefreshToken) || _selectedCredential?.Tag != null;
 
             // Next follows Validate exactly, so the wizard cannot advance without something to
             // authenticate with.
@@ -1091,17 +1088,14 @@ namespace welvitec.Setup.ViewModel.Initialization.Office365
 
             Tracer.TraceMessage("BuildAuthUrl: {0}", url);
 
-            var builder = new UriBuilder(url);
-            return builder.Uri;
+            return new UriBuilder(url).Uri;
         }
 
         private string BuildRedirectUrl()
         {
-            const string host = "localhost";
-            const string protocol = "https";
             // The authorize request and the code exchange in EndAzureAuth both call this method,
             // since the code exchange must repeat the redirect URI that the code was issued for.
-            return $"{protocol}://{host}" + "/AzureAuthCode.html";
+            return "https://localhost/AzureAuthCode.html";
         }
 
         private void WebBrowser_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
