@@ -323,7 +323,7 @@ namespace welvitec.Setup.ViewModel.Initialization
                             // not matter: fields are cleared and navigation happens either way.
                             this.ThreadWorker(() =>
                             {
-                                return SendRequesTrialLicense();
+                                return SendRequestTrialLicense();
                             }, (result2) =>
                             {
                                 SelectedPrimaryContact = null;
@@ -500,7 +500,7 @@ namespace welvitec.Setup.ViewModel.Initialization
         /// Any exception is shown twice, once with its own message and once with a general failure
         /// note, and then reported as false.
         /// </summary>
-        private bool SendRequesTrialLicense()
+        private bool SendRequestTrialLicense()
         {
             try
             {
@@ -527,9 +527,9 @@ namespace welvitec.Setup.ViewModel.Initialization
         /// Builds a contact from the given address plus the other fields of the shared page
         /// instance, then applies it through SelectedPrimaryContact.
         /// </summary>
-        internal void SetCustomContact(string filter)
+        internal void SetCustomContact(string emailAddress)
         {
-            SelectedPrimaryContact = new PrimaryContact(filter, ViewModelLocator.Current.PointOfContact.FirstName, ViewModelLocator.Current.PointOfContact.LastName, ViewModelLocator.Current.PointOfContact.Company, ViewModelLocator.Current.PointOfContact.Phone, ViewModelLocator.Current.PointOfContact.AutorizationCode);
+            SelectedPrimaryContact = new PrimaryContact(emailAddress, ViewModelLocator.Current.PointOfContact.FirstName, ViewModelLocator.Current.PointOfContact.LastName, ViewModelLocator.Current.PointOfContact.Company, ViewModelLocator.Current.PointOfContact.Phone, ViewModelLocator.Current.PointOfContact.AutorizationCode);
         }
         #endregion
 
@@ -562,14 +562,14 @@ namespace welvitec.Setup.ViewModel.Initialization
             get
             {
                 var config = Config;
-                if (config is EWSProviderConfig)
+                if (config is EWSProviderConfig ewsConfig)
                 {
-                    return ((EWSProviderConfig) config).TargetEmail;
+                    return ewsConfig.TargetEmail;
                 }
 
-                if (config is ExchangeGraphApiProviderConfig)
+                if (config is ExchangeGraphApiProviderConfig graphApiConfig)
                 {
-                    return ((ExchangeGraphApiProviderConfig) config).TargetEmail;
+                    return graphApiConfig.TargetEmail;
                 }
 
                 return null;
